@@ -40,6 +40,7 @@ namespace KBpCatbeBD.Tests
             Assert.NotEmpty(error);
 
             servidor.Detener();
+            kbp.Set_Appserver("localhost", servidor.Puerto.ToString());
             Assert.Equal(0, kbp.ProgramLogin(new object[] { "admin", "clave123" }, out salida, out error));
             Assert.Equal(0, salida);
             Assert.NotEmpty(error);
