@@ -507,7 +507,10 @@ namespace KBpCatbeBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a fresh channel and drops the old one without closing it.
+            // Each call builds a fresh channel. The old one is aborted rather than closed, since
+            // after a lost connection its Close would throw.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<KBpCatbeBD.ServiceReference.IKBpCatbeWCF>(valueA, valueB).Channel;
         }
 
@@ -515,14 +518,22 @@ namespace KBpCatbeBD
         {
             if (com != null)
             {
-                // A faulted channel throws on Close, so it is aborted instead.
+                // A faulted channel throws on Close, so it is aborted instead; so is one whose
+                // connection was lost without faulting it, once its Close throws.
                 IClientChannel canal = (IClientChannel)com;
                 if (canal.State == CommunicationState.Faulted)
                 {
                     canal.Abort();
                     return;
                 }
-                canal.Close();
+                try
+                {
+                    canal.Close();
+                }
+                catch (CommunicationException)
+                {
+                    canal.Abort();
+                }
             }
         }
     }

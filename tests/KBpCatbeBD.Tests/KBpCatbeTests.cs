@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using AppServer;
 using Xunit;
@@ -23,9 +25,9 @@ namespace KBpCatbeBD.Tests
             servidor.Detener();
         }
 
-        private KBpCatbe Conectar()
+        private KBpCatbe Conectar(KBpCatbe kbp = null)
         {
-            KBpCatbe kbp = new KBpCatbe();
+            kbp = kbp ?? new KBpCatbe();
             kbp.Set_Appserver("localhost", servidor.Puerto.ToString());
             Assert.Equal(0, kbp.ProgramLogin(new object[] { "admin", "clave123" }, out salida, out error));
             return kbp;
@@ -38,6 +40,9 @@ namespace KBpCatbeBD.Tests
             Assert.Equal(new object[] { "admin" }, salida);
             Assert.Equal(1, kbp.ProgramLogin(new object[] { "admin", "mala" }, out salida, out error));
             Assert.NotEmpty(error);
+
+            Conectar(kbp);
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == servidor.Puerto && c.State == TcpState.Established);
 
             servidor.Detener();
             kbp.Set_Appserver("localhost", servidor.Puerto.ToString());
@@ -133,12 +138,17 @@ namespace KBpCatbeBD.Tests
         }
 
         [Fact]
-        public void Dispose_CierraElCanal()
+        public void Dispose_CierraElCanalOLoAbortaSiSePerdioLaConexion()
         {
             KBpCatbe kbp = Conectar();
             kbp.Dispose();
             COMException ex = Assert.Throws<COMException>(() => kbp.Generic(new object[] { "x" }, out salida));
             Assert.StartsWith(typeof(ObjectDisposedException).FullName, ex.Message);
+
+            kbp = Conectar();
+            servidor.Detener();
+            Assert.Throws<COMException>(() => kbp.Generic(new object[] { "x" }, out salida));
+            kbp.Dispose();
         }
     }
 }
