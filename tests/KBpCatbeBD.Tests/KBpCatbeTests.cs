@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using AppServer;
