@@ -18,8 +18,8 @@ namespace KBpCatbeBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Sent to COM callers in place of the exception text when a call fails by timeout or lost
@@ -496,7 +496,7 @@ namespace KBpCatbeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -505,8 +505,8 @@ namespace KBpCatbeBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             // Each call builds a fresh channel. The old one is aborted rather than closed, since
             // after a lost connection its Close would throw.
             if (com != null)
