@@ -264,9 +264,8 @@ namespace KBpCatbeBD
                 // The raw login data is stored before the call so InicializaServer can log in
                 // again with it after a reconnect.
                 g_data_in = p_data_in;
-                object[] datosEntrada = (object[])p_data_in;
                 object[] datosSalida;
-                int resultado = com.ProgramLogin(datosEntrada, out datosSalida, out p_txtError);
+                int resultado = com.ProgramLogin((object[])p_data_in, out datosSalida, out p_txtError);
                 p_data_out = datosSalida;
                 return resultado;
             }
@@ -381,9 +380,8 @@ namespace KBpCatbeBD
         {
             try
             {
-                object[] programas = (object[])pArrPrograma;
                 object[] datosSalida;
-                com.BuscarPathProgramaArreglo(programas, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
                 pDataOUT = datosSalida;
             }
             catch (FaultException ex)
@@ -408,8 +406,7 @@ namespace KBpCatbeBD
         {
             try
             {
-                object[] datosEntrada = (object[])pDataIN;
-                return com.GenerarRMT(datosEntrada);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -433,8 +430,7 @@ namespace KBpCatbeBD
         {
             try
             {
-                object[] datosEntrada = (object[])pDataIN;
-                com.AsignaEmpresa(datosEntrada);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
