@@ -14,7 +14,7 @@ namespace KBpCatbeBD
     [ProgId("KBpCatbeBD.KBpCatbe")]
     public class KBpCatbe : IKBpCatbe, Midas.IAppServer, IDisposable
     {
-        private KBpCatbeBD.ServiceReference.IKBpCatbeWCF com;
+        private ServiceReference.IKBpCatbeWCF com;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -507,7 +507,7 @@ namespace KBpCatbeBD
             // after a lost connection its Close would throw.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<KBpCatbeBD.ServiceReference.IKBpCatbeWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBpCatbeWCF>(valueA, valueB).Channel;
         }
 
         public void Dispose()
